@@ -17,7 +17,6 @@ using LiveUpdate.Controller;
 using LiveUpdate.View;
 using LiveUpdate.Interop;
 using LiveUpdate.Utility;
-using LiveUpdate.Utility.Base;
 namespace LiveUpdate
 {
     using System;
@@ -37,7 +36,6 @@ using LiveUpdate.Controller;
 using LiveUpdate.View;
 using LiveUpdate.Interop;
 using LiveUpdate.Utility;
-using LiveUpdate.Utility.Base;
 using System.Reflection;
 using System.ComponentModel;
 

@@ -10,6 +10,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using LiveUpdate.Interop;
+using LiveUpdate.Utility;
 
 namespace LiveUpdate
 {
@@ -22,7 +23,7 @@ namespace LiveUpdate
 
         private LogInfoCollection logInfo; 
         private int lastSelectIndex = -1;
-        private MUI.MUIString mui;
+        private MUIString mui;
 
         public LogWindow(Window parentWindow)
         {
@@ -295,14 +296,14 @@ namespace LiveUpdate
             uint logCount = UpdateWrapper.GetLogCount();
             for (int i = 0; i < logCount; i++)
             {
-                MUI.MUIString mui = (Application.Current as App).MUI;
+                MUIString mui = (Application.Current as App).MUI;
                 LogItem logItem = new LogItem();
                 UpdateWrapper.GetLogItem(i, ref logItem);
 
                 TimeSpan timezone_diff = DateTime.Now - DateTime.UtcNow; // local time from GMT timezone
-                // logItem.time counts seconds from App.ORIGINAL_DATETIME; adding the current
+                // logItem.time counts seconds from Constants.ORIGINAL_DATETIME; adding the current
                 // offset of local time from UTC gives the local time shown.
-                DateTime time = App.ORIGINAL_DATETIME + new TimeSpan(0, 0, logItem.time) + timezone_diff;
+                DateTime time = Constants.ORIGINAL_DATETIME + new TimeSpan(0, 0, logItem.time) + timezone_diff;
 
                 var date = String.Format("{0:D4}/{1:D2}/{2:D2}", (object)time.Year, (object)time.Month, (object)time.Day);
                 // Uses a 12-hour clock: hour 0 shows as 12 AM, 12 as 12 PM and 13 as 01 PM, so the

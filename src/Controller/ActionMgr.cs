@@ -737,7 +737,7 @@ namespace LiveUpdate.Controller
              bool isSpecial2 = false;
              UpdateWrapper.CheckIfSecialItemsExist(ref isSpecial, ref isSpecial2);
              if (isSpecial && UpdateWrapper.CheckIfForegroundAppsExist()
-                 && ((App)Application.Current).Setting.CriticalStrategy == CriticalStrategy.QUIET_INSTALL)
+                 && ((App)Application.Current).Setting.CriticalStrategy == UpdateStrategy.Auto)
              {
                  ((App)Application.Current).TrayIcon.ShowUpdateTriggerBallon();           
                  
@@ -765,7 +765,7 @@ namespace LiveUpdate.Controller
                  }
              }
              else if (isSpecial2
-                 && ((App)Application.Current).Setting.CriticalStrategy == CriticalStrategy.QUIET_INSTALL)
+                 && ((App)Application.Current).Setting.CriticalStrategy == UpdateStrategy.Auto)
              {
                  //如果为Special2更新项，先检查系统是否在全屏模式下
                  //如果在，就放弃此次检查

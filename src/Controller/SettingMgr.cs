@@ -5,8 +5,9 @@ namespace LiveUpdate.Controller
 {
     /// <summary>
     /// Reads and writes the update settings as values under HKLM\Software\BRIVERIA\BRIVERIA Live
-    /// Update. Every getter falls back to a fixed default when the value is absent, so a fresh
-    /// machine needs no setup.
+    /// Update. MergeOldVersionRegister, which runs first at every start, creates the key where it
+    /// is missing, and every getter falls back to a fixed default when the value is absent, so a
+    /// fresh machine needs no setup.
     /// </summary>
     public class SettingMgr
     {
@@ -18,9 +19,9 @@ namespace LiveUpdate.Controller
         public void MergeOldVersionRegister()
         {
             RegistryKey LocalMachine = Microsoft.Win32.Registry.LocalMachine;
-            // Opened writable because the old values are deleted. The result is null when the key
-            // does not exist, so any later DeleteValue or Close on it would throw.
-            RegistryKey BRIVERIA_LiveUpdate = LocalMachine.OpenSubKey("Software\\BRIVERIA\\BRIVERIA Live Update", true);
+            // Opened writable because the old values are deleted. It is created when it does not
+            // exist yet, so on a first start the getters below read their defaults from it.
+            RegistryKey BRIVERIA_LiveUpdate = LocalMachine.CreateSubKey("Software\\BRIVERIA\\BRIVERIA Live Update");
             object retValue;
 
             // int.MinValue is the "not present" sentinel, since GetValue returns the supplied

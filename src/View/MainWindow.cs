@@ -469,13 +469,13 @@ namespace LiveUpdate.View
         }
 
         /// <summary>
-        /// The notice is shown only under the AutoInstall strategy, at a vertical offset that
+        /// The notice is shown only under the Auto strategy, at a vertical offset that
         /// depends on the visible canvas: 81 on the no-update page, 127 on the working page. Call
         /// this after the canvas visibilities are set, or the wrong offset is used.
         /// </summary>
         private void SetCriticalNoticePosition()
         {
-            if (((App)Application.Current).Setting.CriticalStrategy != UpdateStrategy.AutoInstall)
+            if (((App)Application.Current).Setting.CriticalStrategy != UpdateStrategy.Auto)
             {
                 Canvas.SetTop(CriticalNotice, -1);
                 CriticalNotice.Visibility = System.Windows.Visibility.Collapsed;

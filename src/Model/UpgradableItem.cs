@@ -4,13 +4,13 @@ using System.Windows.Media;
 using System.ComponentModel;
 using System.Windows;
 
-namespace LiveUpdate 
+namespace LiveUpdate.Model
 {
     /// <summary>
     /// Row model for the update list; the view binds to these properties and refreshes when
     /// PropertyChanged is raised.
     /// </summary>
-    public class UpdateItem : INotifyPropertyChanged
+    public class UpgradableItem : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         protected void Notify(string propName)
@@ -23,9 +23,14 @@ namespace LiveUpdate
 
         /// <summary>
         /// Plain auto-property with no notification, so replacing the CheckBox after binding does
-        /// not update the view. Item below behaves the same way.
+        /// not update the view. IsSelf below behaves the same way.
         /// </summary>
-        public CheckBox FirstColumn { get; set; }
+        public CheckBox Selected { get; set; }
+
+        /// <summary>
+        /// True for the item that updates this program itself.
+        /// </summary>
+        public bool IsSelf { get; set; }
 
         private string severity;
         public string Severity
@@ -41,8 +46,6 @@ namespace LiveUpdate
                     Notify("Severity");
             }
         }
-
-        public Grid Item { get; set; }
 
         private string version;
         public string Version
@@ -128,13 +131,13 @@ namespace LiveUpdate
         /// Writes the backing fields directly, so no PropertyChanged is raised while the row is
         /// being built.
         /// </summary>
-        public UpdateItem(CheckBox firstColumn, string severityValue, Grid item, string versionValue, 
+        public UpgradableItem(CheckBox selected, string severityValue, bool isSelf, string versionValue, 
                           string sizeValue, string detailValue, string nameValue, int releaseTimeValue,
                          Brush fontColorValue)
         {
-            FirstColumn = firstColumn;
+            Selected = selected;
             severity = severityValue;
-            Item = item;
+            IsSelf = isSelf;
             version = versionValue;
             size = sizeValue;
             detail = detailValue;

@@ -5,19 +5,18 @@ using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Globalization;
-using LiveUpdate.Properties;
+using LiveUpdate.Interop;
+using LiveUpdate.Utility;
 
-namespace LiveUpdate 
+namespace LiveUpdate.Model
 {
     /// <summary>
-    /// Bound list of update rows. checkBoxList, forceSelectList and sizeList are parallel: entry i
-    /// in each belongs to the i-th AddItem call. SortBy reorders only the collection, so after a
+    /// Bound list of update rows. checkBoxList, forceSelectList, sizeList and itemIdList are
+    /// parallel: entry i in each belongs to the i-th AddItem call. SortBy reorders only the collection, so after a
     /// sort a list index no longer matches the row's position.
     /// </summary>
-    public class UpdateItemList : ObservableCollection<UpdateItem>
+    public class UpgradableItemCollection : ObservableCollection<UpgradableItem>
     {      
-        private MainWindow mainWindow;
-        private ListType listTyle;
         public List<CheckBox> checkBoxList = new List<CheckBox>();
         /// <summary>
         /// Holds only the rows whose severity matched the localized critical text;
@@ -26,15 +25,10 @@ namespace LiveUpdate
         private List<CheckBox> criticalCheckBoxList = new List<CheckBox>();
         private List<bool> forceSelectList = new List<bool>();
         private List<int> sizeList = new List<int>();
+        private List<int> itemIdList = new List<int>();
         private int criticalItemCount;
 
-        private MUI.MUIString mui = (Application.Current as App).MUI;
-        
-        public UpdateItemList(MainWindow win, ListType type)
-        {
-            mainWindow = win;
-            listTyle = type;
-        }
+        private MUIString mui = (Application.Current as App).MUI;
         
         /// <summary>
         /// Each flag flips after its sort runs, so the first sort on a column is descending and the
@@ -64,7 +58,7 @@ namespace LiveUpdate
 
                 for (int i = 1; i < this.Count; i++)
                 {
-                    UpdateItem item = this.Items[i];
+                    UpgradableItem item = this.Items[i];
                     int index = i;
                     // Shifts the current row left past every predecessor whose comparison result
                     // equals symbol; equal keys stop the shift, so their order is kept.
@@ -91,7 +85,7 @@ namespace LiveUpdate
 
                 for (int i = 1; i < this.Count; i++)
                 {
-                    UpdateItem item = this.Items[i];
+                    UpgradableItem item = this.Items[i];
                     int index = i;
                     while ((index > 0) && (String.Compare(this.Items[index - 1].Name, item.Name) == symbol))
                     {
@@ -109,7 +103,7 @@ namespace LiveUpdate
                 {
                     for (int i = 1; i < this.Count; i++)
                     {
-                        UpdateItem item = this.Items[i];
+                        UpgradableItem item = this.Items[i];
                         int index = i;
                         // Sizes are compared as bytes parsed back from the display text, not from
                         // sizeList, whose order does not follow the sort.
@@ -126,7 +120,7 @@ namespace LiveUpdate
                 {
                     for (int i = 1; i < this.Count; i++)
                     {
-                        UpdateItem item = this.Items[i];
+                        UpgradableItem item = this.Items[i];
                         int index = i;
                         while ((index > 0) && (GetUnFormatSize(this.Items[index - 1].Size) < GetUnFormatSize(item.Size)))
                         {
@@ -141,28 +135,7 @@ namespace LiveUpdate
         }
 
         /// <summary>
-        /// Picks the largest unit that keeps the value at least 1: 512 gives "512 bytes", 1536
-        /// gives "1.50 kb", 3145728 gives "3.00 mb". The number uses the current culture's decimal
-        /// separator.
-        /// </summary>
-        private void GetFormatSize(int size, ref string formatSize)
-        {
-            if (size < 1024)
-            {
-                formatSize = String.Format("{0} bytes", size);
-            }
-            else if (size < 1048576)
-            {
-                formatSize = String.Format("{0:F2} kb", size / 1024.0);
-            }
-            else
-            {
-                formatSize = String.Format("{0:F2} mb", (size / 1024.0) / 1024.0);
-            }
-        }
-
-        /// <summary>
-        /// Turns GetFormatSize text back into a byte count by its unit suffix; text with none of
+        /// Turns DataConvertHelp.GetFormatSize text back into a byte count by its unit suffix; text with none of
         /// the three suffixes yields 0.
         /// </summary>
         private int GetUnFormatSize(string formatSize)
@@ -193,85 +166,47 @@ namespace LiveUpdate
         }
 
         /// <summary>
-        /// itemIndex is stored as the CheckBox DataContext and is the value handed to MainWindow
-        /// when the box is checked or unchecked. size is in bytes.
+        /// listIndex, the item's position in ActionMgr.SwItems, is stored as the CheckBox
+        /// DataContext; itemId is the engine's id that other items name as a dependence. size is in
+        /// bytes. Critical items start ticked.
         /// </summary>
-        public void AddItem(int itemIndex, int rowIndex, string severity, string item, string version, 
-                                int size, string detail, int releaseTime)
+        public void AddItem(int listIndex, int itemId, byte severity, string name, string version,
+                                int size, string detail, int releaseTime, bool isSelf)
         {
             CheckBox firstColumnCheckBox = new CheckBox();
             firstColumnCheckBox.Width = 13;
             firstColumnCheckBox.Height = 13;
-            firstColumnCheckBox.DataContext = itemIndex;
-            firstColumnCheckBox.Style = Settings.Default.CheckBoxStyle; 
-            firstColumnCheckBox.Checked += new RoutedEventHandler(firstColumnCheckBox_Checked);
-            firstColumnCheckBox.Unchecked += new RoutedEventHandler(firstColumnCheckBox_Unchecked);
-            string CriticalString = mui.GetString("ID_Severity_Column_Critical");
+            firstColumnCheckBox.DataContext = listIndex;
 
+            string severityText;
             Brush severityColor;
-            // A row counts as critical only if severity equals the localized critical text
-            // exactly, so callers must pass that same localized string.
-            if (severity == CriticalString)
+            if (severity == (int)SWITEM_SEVERITY.SWITEM_SEVERITY_CRITICAL)
             {
                 forceSelectList.Add(true);
                 criticalCheckBoxList.Add(firstColumnCheckBox);
                 criticalItemCount++;
-                severityColor = new SolidColorBrush(Color.FromRgb(235, 97, 0));
+                firstColumnCheckBox.IsChecked = true;
+                severityText = mui.GetString("ID_Severity_Column_Critical");
+                severityColor = new SolidColorBrush(Color.FromRgb(57, 134, 158));
             }
             else
             {
                 forceSelectList.Add(false);
-                severityColor = new SolidColorBrush(Color.FromRgb(78, 78, 78));
+                firstColumnCheckBox.IsChecked = false;
+                severityText = mui.GetString("ID_Severity_Column_Recommended");
+                severityColor = new SolidColorBrush(Color.FromRgb(89, 87, 87));
             }
+            // Subscribed after the initial tick, so building the list does not refresh the window.
+            firstColumnCheckBox.Checked += new RoutedEventHandler(firstColumnCheckBox_Checked);
+            firstColumnCheckBox.Unchecked += new RoutedEventHandler(firstColumnCheckBox_Unchecked);
             // Appended in the same call as forceSelectList and sizeList to keep the parallel lists
             // aligned.
             checkBoxList.Add(firstColumnCheckBox);
-
-            Grid item_4_ver2 = new Grid();
-            item_4_ver2.Width = 238;
-            item_4_ver2.Height = 20;
-
-            FormattedText formattedText = new FormattedText(item,
-                    CultureInfo.GetCultureInfo("en-us"),
-                    FlowDirection.LeftToRight,
-                new Typeface("Segoe UI"),
-                12,
-                Brushes.White);
-            double TextWidth = formattedText.Width;
-
-            ColumnDefinition column1 = new ColumnDefinition();
-            column1.Width = GridLength.Auto;
-            ColumnDefinition column2 = new ColumnDefinition();
-            column2.Width = GridLength.Auto;
-            item_4_ver2.ColumnDefinitions.Add(column1);
-            item_4_ver2.ColumnDefinitions.Add(column2);
-
-            Grid item_4_child = new Grid();
-            RowDefinition row1 = new RowDefinition();
-            row1.MinHeight = 2;
-            RowDefinition row2 = new RowDefinition();
-            row2.Height = GridLength.Auto;
-            item_4_child.RowDefinitions.Add(row1);
-            item_4_child.RowDefinitions.Add(row2);
-            item_4_ver2.Children.Add(item_4_child);
-            Grid.SetColumn(item_4_child, 0);
-
-            TextBlock detailItem = new TextBlock();
-            // Width is the text measured at Segoe UI 12 plus 20 of padding, so the cell fits the
-            // name.
-            detailItem.Width = TextWidth + 20;
-            detailItem.Height = 30;
-            detailItem.Text = item;
-            item_4_child.Children.Add(detailItem);
-            Grid.SetRow(detailItem, 1);
-
             sizeList.Add(size);
+            itemIdList.Add(itemId);
 
-            string formatSize = String.Empty;
-            this.GetFormatSize(size, ref formatSize);
-
-            Add(new UpdateItem(firstColumnCheckBox, severity, item_4_ver2, version, 
-                                  formatSize, detail, item, releaseTime, severityColor));
+            Add(new UpgradableItem(firstColumnCheckBox, severityText, isSelf, version,
+                                  DataConvertHelp.GetFormatSize(size), detail, name, releaseTime, severityColor));
         }
 
         /// <summary>
@@ -284,23 +219,34 @@ namespace LiveUpdate
             criticalCheckBoxList.Clear();
             forceSelectList.Clear();
             sizeList.Clear();
+            itemIdList.Clear();
             criticalItemCount = 0;
             Clear();
         }
 
         // Manage checkbox checkes
+        // The main window is not there yet while its constructor builds the first list.
         public void firstColumnCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            CheckBox theCheckBox = (CheckBox)sender;
-            int iitemIndex = (int)theCheckBox.DataContext;
-            mainWindow.AddSelectItem(iitemIndex);
+            if ((Application.Current as App).MainWnd != null)
+            {
+                (Application.Current as App).MainWnd.RefreshAfterCheckItemList();
+            }
         }
 
         public void firstColumnCheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
-            CheckBox theCheckBox = (CheckBox)sender;
-            int iitemIndex = (int)theCheckBox.DataContext;
-            mainWindow.RemoveSelectItem(iitemIndex);
+            firstColumnCheckBox_Checked(sender, e);
+        }
+
+        public void SelectAll()
+        {
+            SelectAllRows(true);
+        }
+
+        public void UnselectAll()
+        {
+            SelectAllRows(false);
         }
 
         public void SelectAllRows(bool isSelect)
@@ -311,7 +257,7 @@ namespace LiveUpdate
                 {
                     // An indeterminate box is treated as unselected here and as selected when
                     // clearing, so every box ends in the requested state. Each change raises
-                    // Checked or Unchecked, which reports to MainWindow.
+                    // Checked or Unchecked, which refreshes MainWindow.
                     if ((checkBoxList[i].IsChecked == false) || (checkBoxList[i].IsChecked == null))
                     {
                         checkBoxList[i].IsChecked = true;
@@ -344,15 +290,15 @@ namespace LiveUpdate
         }
 
         /// <summary>
-        /// Matches by the item ID held in DataContext, not by list position. Only the first
+        /// Matches by the item ID in itemIdList, not by list position. Only the first
         /// arraySize entries of dependencyArray are read. Checking a box raises Checked, which
-        /// reports it to MainWindow.
+        /// refreshes MainWindow.
         /// </summary>
         public void SelectDependencyItems(int[] dependencyArray, int arraySize)
         {
             for (int i = 0; i < checkBoxList.Count; i++)
             {
-                int itemID = (int)checkBoxList[i].DataContext;
+                int itemID = itemIdList[i];
                 for (int j = 0; j < arraySize; j++)
                 {
                     if (itemID == dependencyArray[j])
@@ -364,6 +310,36 @@ namespace LiveUpdate
                 }
             }
         }
+
+        /// <summary>
+        /// Ticks every item that a ticked item depends on, and what those depend on in turn. The
+        /// dependences come from the SwItem behind each row in ActionMgr.SwItems.
+        /// </summary>
+        public void CheckAdjustDependence()
+        {
+            IList<SwItem> swItems = (Application.Current as App).Action.SwItems;
+            int selectCount;
+            do
+            {
+                selectCount = GetSelectCount();
+                for (int i = 0; i < checkBoxList.Count; i++)
+                {
+                    // The fixed array ends at its first unused (zero) entry.
+                    int[] dependence = swItems[(int)checkBoxList[i].DataContext].dependence;
+                    if (checkBoxList[i].IsChecked.Value && dependence != null)
+                    {
+                        int count = Array.IndexOf(dependence, 0);
+                        SelectDependencyItems(dependence, count < 0 ? dependence.Length : count);
+                    }
+                }
+            } while (GetSelectCount() != selectCount);
+        }
+
+        public int CriticalCount { get { return GetCriticalCount(); } }
+        public int RecommendCount { get { return GetRecommendedCount(); } }
+        public int CriticalSelectedCount { get { return GetCriticalSelectCount(); } }
+        public int RecommendSelectedCount { get { return GetRecommendedSelectCount(); } }
+        public int TotolSize { get { return GetSelectSize(); } }
 
         public int GetSelectCount()
         {
