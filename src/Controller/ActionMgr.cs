@@ -442,6 +442,7 @@ namespace LiveUpdate.Controller
 
         public void InstallUpgradableComplete()
         {
+            ((App)Application.Current).TrayIcon.ShowUpdateCompleteBallon();
         }
 
          /// <summary>

@@ -1,6 +1,8 @@
 using System;
 using System.Text;
+using System.Threading;
 using System.Windows;
+using System.Windows.Interop;
 
 
 using LiveUpdate.View;
@@ -125,6 +127,45 @@ namespace LiveUpdate.Controller
                 objMainWindow.Hide();
             }
             objMainWindow.ShowInTaskbar = true;
+
+            // A second start sets this event in its CheckSingleInstance to show this main window.
+            m_showEvent = Win32Natives.CreateEvent(IntPtr.Zero, false, false, "BRIVERIALiveUpdateShowEvent");
+            Thread showThread = new Thread(WaitShowEventThreadProc);
+            showThread.IsBackground = true;
+            showThread.Start();
+        }
+
+        private IntPtr m_showEvent;
+
+        /// <summary>
+        /// The event resets itself, so each SetEvent of another process shows the window once.
+        /// </summary>
+        private void WaitShowEventThreadProc()
+        {
+            while (Win32Natives.WaitForSingleObject(m_showEvent, -1) == Win32Natives.WAIT_OBJECT_0)
+            {
+                ((App)App.Current).MainWnd.Dispatcher.BeginInvoke(new Action(BringMainWindowToFront));
+            }
+        }
+
+        /// <summary>
+        /// Windows lets only the foreground thread move another window to the front, so this
+        /// thread shares its input state while it does.
+        /// </summary>
+        private void BringMainWindowToFront()
+        {
+            MainWindow mainWnd = ((App)App.Current).MainWnd;
+            mainWnd.Show();
+            mainWnd.WindowState = WindowState.Normal;
+            IntPtr hWnd = new WindowInteropHelper(mainWnd).Handle;
+
+            int processId;
+            int foregroundThread = Win32Natives.GetWindowThreadProcessId(Win32Natives.GetForegroundWindow(), out processId);
+            int currentThread = Win32Natives.GetCurrentThreadId();
+            Win32Natives.AttachThreadInput(currentThread, foregroundThread, true);
+            Win32Natives.ShowWindow(hWnd, Win32Natives.SW_SHOW);
+            Win32Natives.SetForegroundWindow(hWnd);
+            Win32Natives.AttachThreadInput(currentThread, foregroundThread, false);
         }
 
         /// <summary>
