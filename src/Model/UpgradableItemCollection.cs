@@ -12,15 +12,14 @@ namespace LiveUpdate.Model
 {
     /// <summary>
     /// Bound list of update rows. checkBoxList, forceSelectList, sizeList and itemIdList are
-    /// parallel: entry i in each belongs to the i-th AddItem call. SortBy reorders only the collection, so after a
-    /// sort a list index no longer matches the row's position.
+    /// parallel: entry i in each belongs to the i-th AddItem call. SortBy reorders only the
+    /// collection, so after a sort a list index no longer matches the row's position.
     /// </summary>
     public class UpgradableItemCollection : ObservableCollection<UpgradableItem>
     {      
         public List<CheckBox> checkBoxList = new List<CheckBox>();
         /// <summary>
-        /// Holds only the rows whose severity matched the localized critical text;
-        /// criticalItemCount counts the same rows.
+        /// Holds only the rows whose severity is critical; criticalItemCount counts the same rows.
         /// </summary>
         private List<CheckBox> criticalCheckBoxList = new List<CheckBox>();
         private List<bool> forceSelectList = new List<bool>();
@@ -135,8 +134,8 @@ namespace LiveUpdate.Model
         }
 
         /// <summary>
-        /// Turns DataConvertHelp.GetFormatSize text back into a byte count by its unit suffix; text with none of
-        /// the three suffixes yields 0.
+        /// Turns DataConvertHelp.GetFormatSize text back into a byte count by its unit suffix; text
+        /// with none of the three suffixes yields 0.
         /// </summary>
         private int GetUnFormatSize(string formatSize)
         {
@@ -192,7 +191,6 @@ namespace LiveUpdate.Model
             else
             {
                 forceSelectList.Add(false);
-                firstColumnCheckBox.IsChecked = false;
                 severityText = mui.GetString("ID_Severity_Column_Recommended");
                 severityColor = new SolidColorBrush(Color.FromRgb(89, 87, 87));
             }
