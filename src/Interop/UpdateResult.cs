@@ -1,16 +1,17 @@
 namespace LiveUpdate.Interop
 {
     /// <summary>
-    /// Result codes of a check, as the main window receives them with message 1124.
+    /// Result codes of a check, as the main window receives them with message 1124; the
+    /// engine's failures take the 0x700010xx form that the main window's switch reads.
     /// </summary>
     public enum UpdateResult : uint
     {
         SUCCESS = UpdateConstants.DEF_ERROR_SUCCESS,
-        INTERNET_NOT_AVAILABLE = UpdateConstants.DEF_ERROR_FAIL_CONNECT_SERVER,
+        INTERNET_NOT_AVAILABLE = 0x70001004,
         /// <summary>
         /// The item buffer was too small for the engine's answer, so the call is made again.
         /// </summary>
-        NOT_COMPLETED = UpdateConstants.DEF_ERROR_INSUFFICIENT_BUFFER,
+        NOT_COMPLETED = 0x70001001,
     }
 
     /// <summary>
