@@ -150,12 +150,12 @@ namespace LiveUpdate.Model
             else if (UncalcSize.Contains("kb"))
             {
                 NumberSize = UncalcSize.Replace("kb", "");
-                return ((int)(Convert.ToDouble(NumberSize)) * 1024);
+                return ((int)(Convert.ToDouble(NumberSize) * 1024));
             }
             else if (UncalcSize.Contains("mb"))
             {
                 NumberSize = UncalcSize.Replace("mb", "");
-                return ((int)(Convert.ToDouble(NumberSize)) * 1024 * 1024);
+                return ((int)(Convert.ToDouble(NumberSize) * 1024 * 1024));
             }
             else
             {
@@ -223,18 +223,20 @@ namespace LiveUpdate.Model
         }
 
         // Manage checkbox checkes
-        // The main window is not there yet while its constructor builds the first list.
+        // Ticking a row ticks what it depends on before the window's summary is refreshed.
         public void firstColumnCheckBox_Checked(object sender, RoutedEventArgs e)
+        {
+            SelectDependencyItems((CheckBox)sender);
+            firstColumnCheckBox_Unchecked(sender, e);
+        }
+
+        // The main window is not there yet while its constructor builds the first list.
+        public void firstColumnCheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
             if ((Application.Current as App).MainWnd != null)
             {
                 (Application.Current as App).MainWnd.RefreshAfterCheckItemList();
             }
-        }
-
-        public void firstColumnCheckBox_Unchecked(object sender, RoutedEventArgs e)
-        {
-            firstColumnCheckBox_Checked(sender, e);
         }
 
         public void SelectAll()
@@ -310,27 +312,32 @@ namespace LiveUpdate.Model
         }
 
         /// <summary>
-        /// Ticks every item that a ticked item depends on, and what those depend on in turn. The
-        /// dependences come from the SwItem behind each row in ActionMgr.SwItems.
+        /// Ticks every item that a ticked item depends on; each tick raises Checked, which ticks
+        /// what those depend on in turn.
         /// </summary>
         public void CheckAdjustDependence()
         {
-            IList<SwItem> swItems = (Application.Current as App).Action.SwItems;
-            int selectCount;
-            do
+            for (int i = 0; i < checkBoxList.Count; i++)
             {
-                selectCount = GetSelectCount();
-                for (int i = 0; i < checkBoxList.Count; i++)
+                if (checkBoxList[i].IsChecked.Value)
                 {
-                    // The fixed array ends at its first unused (zero) entry.
-                    int[] dependence = swItems[(int)checkBoxList[i].DataContext].dependence;
-                    if (checkBoxList[i].IsChecked.Value && dependence != null)
-                    {
-                        int count = Array.IndexOf(dependence, 0);
-                        SelectDependencyItems(dependence, count < 0 ? dependence.Length : count);
-                    }
+                    SelectDependencyItems(checkBoxList[i]);
                 }
-            } while (GetSelectCount() != selectCount);
+            }
+        }
+
+        /// <summary>
+        /// The dependences come from the SwItem behind the row in ActionMgr.SwItems; the fixed
+        /// array ends at its first unused (zero) entry.
+        /// </summary>
+        private void SelectDependencyItems(CheckBox checkBox)
+        {
+            int[] dependence = (Application.Current as App).Action.SwItems[(int)checkBox.DataContext].dependence;
+            if (dependence != null)
+            {
+                int count = Array.IndexOf(dependence, 0);
+                SelectDependencyItems(dependence, count < 0 ? dependence.Length : count);
+            }
         }
 
         public int CriticalCount { get { return GetCriticalCount(); } }
