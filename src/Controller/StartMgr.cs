@@ -150,7 +150,8 @@ namespace LiveUpdate.Controller
 
         /// <summary>
         /// Windows lets only the foreground thread move another window to the front, so this
-        /// thread shares its input state while it does.
+        /// thread shares its input state while it does. A postponed power or Special2 dialog,
+        /// which keeps the main window disabled, is shown again as on the other show paths.
         /// </summary>
         private void BringMainWindowToFront()
         {
@@ -166,6 +167,8 @@ namespace LiveUpdate.Controller
             Win32Natives.ShowWindow(hWnd, Win32Natives.SW_SHOW);
             Win32Natives.SetForegroundWindow(hWnd);
             Win32Natives.AttachThreadInput(currentThread, foregroundThread, false);
+            ((App)App.Current).Action.TryResumePowerDialog();
+            ((App)App.Current).Action.TryResumeSpecial2Dialog();
         }
 
         /// <summary>
