@@ -17,6 +17,8 @@ using LiveUpdate.Controller;
 using LiveUpdate.View;
 using LiveUpdate.Interop;
 using LiveUpdate.Utility;
+// The Loading control's style is in Themes/Generic.xaml of this assembly.
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 namespace LiveUpdate
 {
     using System;

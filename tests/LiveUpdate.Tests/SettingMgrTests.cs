@@ -37,9 +37,11 @@ namespace LiveUpdate.Tests
         }
 
         [Theory]
-        [InlineData(3 * 24 * 3600, CheckFrequency.Every3Days)]
-        [InlineData(5 * 24 * 3600, CheckFrequency.Never)]
-        public void MergeMovesOldValuesToNewNames(int seconds, CheckFrequency expected)
+        // The data are ints: under Mono xunit silently drops a theory whose data are enums of an
+        // assembly carrying a WPF attribute (ThemeInfo).
+        [InlineData(3 * 24 * 3600, (int)CheckFrequency.Every3Days)]
+        [InlineData(5 * 24 * 3600, (int)CheckFrequency.Never)]
+        public void MergeMovesOldValuesToNewNames(int seconds, int expected)
         {
             Registry.SetValue(FULL_KEY, "Critical_Update", 1);
             Registry.SetValue(FULL_KEY, "Recommended_Update", 2);
@@ -52,7 +54,7 @@ namespace LiveUpdate.Tests
 
             Assert.Equal(UpdateStrategy.Choose, setting.CriticalStrategy);
             Assert.Equal(UpdateStrategy.Never, setting.RecommendStrategy);
-            Assert.Equal(expected, setting.CheckItemFrequency);
+            Assert.Equal((CheckFrequency)expected, setting.CheckItemFrequency);
             Assert.Equal(UpdateFrequency.Tuesday, setting.UpdateItemFrequency);
             Assert.Equal(UpdateTimePoint.Seven, setting.UpdateItemTimePoint);
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(KEY))
