@@ -43,11 +43,10 @@ namespace LiveUpdate.Utility
                 criticalUpdate = ToNative(critical);
             }
 
-            // The interval is in days, as the old Frequency value kept it in seconds.
-            int[] intervalDays = { 1, 3, 7, 14, 30, 60, 0 };
+            // The interval is in seconds, from the Frequency of the same name; Never is disabled.
             TriggerNormalCheck normal = new TriggerNormalCheck();
             normal.normalCheckEnable = setting.CheckItemFrequency != CheckFrequency.Never;
-            normal.interval = intervalDays[(int)setting.CheckItemFrequency];
+            normal.interval = normal.normalCheckEnable ? (int)Enum.Parse(typeof(Frequency), setting.CheckItemFrequency.ToString()) : (int)Frequency.None;
             normal.startTime = now;
             IntPtr normalCheck = ToNative(normal);
 
