@@ -102,9 +102,10 @@ namespace LiveUpdate.Controller
         {
             get
             {
-                // The default applies when the value is missing. A value that exists but is not a
-                // DWORD would make the int cast throw.
-                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "Critical_Update_2", int.MinValue);
+                // The default applies when the value is missing; GetValue answers null instead
+                // when the key itself is missing, which ?? turns into the default too. A value
+                // that exists but is not a DWORD would make the int cast throw.
+                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "Critical_Update_2", int.MinValue) ?? int.MinValue;
                 if ((int)retValue == int.MinValue)
                 {
                     // Critical updates default to Auto, while recommended updates default to
@@ -126,7 +127,7 @@ namespace LiveUpdate.Controller
         {
             get
             {
-                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "Recommended_Update_2", int.MinValue);
+                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "Recommended_Update_2", int.MinValue) ?? int.MinValue;
                 if ((int)retValue == int.MinValue)
                 {
                     return UpdateStrategy.Choose;
@@ -146,7 +147,7 @@ namespace LiveUpdate.Controller
         {
             get
             {
-                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "Frequency_2", int.MinValue);
+                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "Frequency_2", int.MinValue) ?? int.MinValue;
                 if ((int)retValue == int.MinValue)
                 {
                     // The check frequency defaults to Every2Weeks, which is enum value 3.
@@ -168,7 +169,7 @@ namespace LiveUpdate.Controller
         {
             get
             {
-                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "Day_2", int.MinValue);
+                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "Day_2", int.MinValue) ?? int.MinValue;
                 if ((int)retValue == int.MinValue)
                 {
                     return UpdateFrequency.Everyday;
@@ -189,7 +190,7 @@ namespace LiveUpdate.Controller
         {
             get
             {
-                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "Time_2", int.MinValue);
+                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "Time_2", int.MinValue) ?? int.MinValue;
                 if ((int)retValue == int.MinValue)
                 {
                     // The time defaults to Twelve, the hour 12.
@@ -213,7 +214,7 @@ namespace LiveUpdate.Controller
             {
                 // Stored as a QWORD holding DateTime.Ticks. A missing value reads as
                 // DateTime.MinValue.
-                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "LastCheckTime_2", long.MinValue);
+                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "LastCheckTime_2", long.MinValue) ?? long.MinValue;
                 if ((long)retValue == long.MinValue)
                 {
                     return DateTime.MinValue;
@@ -235,7 +236,7 @@ namespace LiveUpdate.Controller
         {
             get
             {
-                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "LastInstallTime_2", long.MinValue);
+                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "LastInstallTime_2", long.MinValue) ?? long.MinValue;
                 if ((long)retValue == long.MinValue)
                 {
                     return DateTime.MinValue;
@@ -257,7 +258,7 @@ namespace LiveUpdate.Controller
             {
                 // A missing value splits to one empty string, not to an empty array, so callers
                 // see a single "" entry.
-                return ((string)Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "CurrentUpdate_2", string.Empty)).Split(';');
+                return ((string)Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "CurrentUpdate_2", string.Empty) ?? string.Empty).Split(';');
             }
             // Joins the names with ';' and drops the trailing separator. For example, {"a","b"} is
             // stored as "a;b" and an empty array as "". A name that itself contains ';' splits
@@ -282,9 +283,9 @@ namespace LiveUpdate.Controller
         {
             get
             {
-                // Defaults to 1, so a machine without the value counts as a first run. An
+                // Defaults to 1, so a machine without the value or the key counts as a first run. An
                 // unparsable value leaves val at 0 after TryParse, which counts as not first.
-                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "FirstRun", 1);
+                object retValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\BRIVERIA\\BRIVERIA Live Update", "FirstRun", 1) ?? 1;
                 int val = 1;
                 int.TryParse(retValue.ToString(), out val);
                 return val != 0;
