@@ -682,10 +682,10 @@ namespace LiveUpdate.Controller
              if (Win32Natives.FindWindow(null, "ALUSpecial2PostponeDlg") == IntPtr.Zero)
              {
                  Special2PostponeDlg special2Dlg = new Special2PostponeDlg(((App)Application.Current).MainWnd);
-                 // ShowDialog blocks until the dialog closes, so Special2Dlg is set only after
-                 // that.
-                 special2Dlg.ShowDialog();
+                 // Set before ShowDialog, which blocks until the dialog closes, so that
+                 // CloseSpecial2Dialog and TryResumeSpecial2Dialog reach the open dialog.
                  Special2Dlg = special2Dlg;
+                 special2Dlg.ShowDialog();
              }
              else
              {
@@ -820,15 +820,15 @@ namespace LiveUpdate.Controller
          {
              FnStartCheck startCheck = StartCheck;
              Object[] checkParams = new Object[2] { false, true };
-             ((App)Application.Current).MainWnd.Dispatcher.BeginInvoke(startCheck, checkParams);
-             // StartCheck runs asynchronously on the UI thread, so this polls every 100 ms until
-             // the check thread exists before joining it; if the check ends before this loop sees
-             // it alive, the loop keeps polling.
-             while (m_checkThread == null || !m_checkThread.IsAlive)
+             // Invoke returns once StartCheck has run on the UI thread, so the check thread has
+             // been started by then. It is joined through a copy, because the thread clears
+             // m_checkThread itself when it ends, which may already have happened.
+             ((App)Application.Current).MainWnd.Dispatcher.Invoke(startCheck, checkParams);
+             Thread checkThread = m_checkThread;
+             if (checkThread != null)
              {
-                 Thread.Sleep(100);;
+                 checkThread.Join();
              }
-             m_checkThread.Join();
              // The extra second gives the UI thread time to handle the posted check result, which
              // moves WorkingState to Auto_Updating or Idle before it is read below.
              Thread.Sleep(1000);
