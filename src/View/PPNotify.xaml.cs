@@ -79,10 +79,10 @@ namespace LiveUpdate.View
 
         private void ContentScroll_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            // Enables accepting only once the bottom is reached. This is an exact double
-            // comparison, so a fractional offset that stops just short of the extent leaves the
-            // button disabled. Once enabled it is never disabled again.
-            if (e.VerticalOffset + e.ViewportHeight == e.ExtentHeight)
+            // Enables accepting only once the bottom is reached. With display scaling the offset
+            // can stop a fraction of a pixel short of the extent, so within one pixel counts.
+            // Once enabled it is never disabled again.
+            if (e.VerticalOffset + e.ViewportHeight >= e.ExtentHeight - 1)
             {
                 PPUnderstood.IsEnabled = true;
             }
