@@ -286,11 +286,12 @@ namespace LiveUpdate.View
         /// <summary>
         /// System.Timers.Timer raises Elapsed on a thread-pool thread, not on the UI thread. The
         /// icon is replaced every tick, even when the state has not changed, so at the 1-second
-        /// interval a new Icon is built each second.
+        /// interval a new Icon is built each second; the one it replaces is disposed.
         /// </summary>
         private void CheckIconTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             LiveUpdate.Utility.ProcessState state = ((App)Application.Current).Action.State;
+            Icon previousIcon = m_trayIcon.Icon;
 
             switch (state)
             {
@@ -315,6 +316,7 @@ namespace LiveUpdate.View
                     }
                     break;
             }
+            previousIcon.Dispose();
         }
 
         private void BuildContextMenu()
