@@ -100,7 +100,8 @@ namespace LiveUpdate
 
         private void LogListView_SelectionChanged(object sender, SelectionChangedEventArgs args)
         {
-            int selectIndex = LogListView.SelectedIndex;
+            // The row's place in logInfo, not in the sorted view.
+            int selectIndex = logInfo.IndexOf(LogListView.SelectedItem as LogInfo);
             if (selectIndex >= 0)
             {
                 if (lastSelectIndex >= 0)

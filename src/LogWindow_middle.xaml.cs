@@ -120,9 +120,9 @@ namespace LiveUpdate
         //The function when item of LogListView is selected. Change the font brush of the item.
         private void LogListView_SelectionChanged(object sender, SelectionChangedEventArgs args)
         {
-            // SelectedIndex is -1 when the selection is cleared. Nothing changes in that case, and
-            // lastSelectIndex keeps its old value.
-            int lvSelectIndex = LogListView.SelectedIndex;
+            // The row's place in logInfo, not in the sorted view; -1 when the selection is
+            // cleared. Nothing changes in that case, and lastSelectIndex keeps its old value.
+            int lvSelectIndex = logInfo.IndexOf(LogListView.SelectedItem as LogInfo);
 
             if (lvSelectIndex >= 0)
             {
