@@ -2424,6 +2424,10 @@ namespace LiveUpdate
             selectItemCount = itemList.GetSelectCount();
             if (selectItemCount == 0)
             {
+                // Nothing to install: the window leaves the updating state it was just put in.
+                isUpdating = false;
+                ((App)System.Windows.Application.Current).checkTimeTimer.Interval = 10000;
+                RefreshMainPage();
                 return;
             }
             else

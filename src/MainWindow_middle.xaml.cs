@@ -2618,7 +2618,8 @@ namespace LiveUpdate
 
         /// <summary>
         /// A null sender means a programmatic call, which keeps hideErrorMsg. checkTimeTimer runs
-        /// at 1000 ms until DeleteTempRegValue restores 10000 ms.
+        /// at 1000 ms until DeleteTempRegValue, or the return for an empty selection, restores
+        /// 10000 ms.
         /// </summary>
         public void InstallUpdateButton_Click(object sender, RoutedEventArgs e)
         {
@@ -2647,6 +2648,10 @@ namespace LiveUpdate
             
             if (selectItemCount == 0)
             {
+                // Nothing to install: the window leaves the updating state it was just put in.
+                isUpdating = false;
+                ((App)(Application.Current)).checkTimeTimer.Interval = 10000;
+                this.RefreshMainPage();
                 return;
             }
             
