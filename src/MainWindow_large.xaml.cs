@@ -981,6 +981,12 @@ namespace LiveUpdate
             RefreshAfterLoadDelegate cb = new RefreshAfterLoadDelegate(RefreshAfterLoadItems);
             // Because originally the updateItems is empty, we have restored the updateItems from file, so we need restore the item list
             this.Dispatcher.Invoke(cb, null);
+            // The message is only seen once the Loaded handler has hooked WndProc and set hwnd,
+            // which can come after the restore at startup, so this waits for it.
+            while (hwnd == IntPtr.Zero)
+            {
+                Thread.Sleep(100);
+            }
             Message msg = Message.Create(hwnd, WM_LOADPREVIOUSITEMSTHREADOVER, new IntPtr(0), new IntPtr(0));
             Win32Natives.PostMessage(msg.HWnd, msg.Msg, msg.WParam, msg.LParam);
         }

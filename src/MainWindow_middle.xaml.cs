@@ -1040,6 +1040,12 @@ namespace LiveUpdate
         {
             RefreshAfterLoadDelegate r = new RefreshAfterLoadDelegate(this.RefreshAfterLoadItems);
             this.Dispatcher.Invoke(r, null);
+            // The message is only seen once the Loaded handler has hooked WndProc and set hwnd,
+            // which can come after the restore at startup, so this waits for it.
+            while (hwnd == IntPtr.Zero)
+            {
+                Thread.Sleep(100);
+            }
             Message m = Message.Create(hwnd, WM_LOADPREVIOUSITEMSTHREADOVER, new IntPtr(0), new IntPtr(0));
             Win32Natives.PostMessage(m.HWnd, m.Msg, m.WParam, m.LParam);
         }
