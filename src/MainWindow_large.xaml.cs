@@ -2661,7 +2661,8 @@ namespace LiveUpdate
             pageFlag = (int)PageFlags.AutoUpdate; 
         }
         /// <summary>
-        /// Checkbox positions and selectItemIndexList entries must be the same numbers.
+        /// selectItemIndexList holds updateItems indexes, which each checkbox keeps as its
+        /// DataContext.
         /// </summary>
         private void CheckSelectItems()
         {            
@@ -2669,7 +2670,7 @@ namespace LiveUpdate
             {
                 for (int i = 0; i < itemList.checkBoxList.Count; i++)
                 {
-                    if (selectItemIndexList.Contains(i))
+                    if (selectItemIndexList.Contains((int)itemList.checkBoxList[i].DataContext))
                     {
                         itemList.checkBoxList[i].IsChecked = true;
                     }
@@ -2689,7 +2690,7 @@ namespace LiveUpdate
                 {
                     if (itemList.checkBoxList[i].IsChecked == true)
                     {
-                        selectItemIndexList.Add(i);
+                        selectItemIndexList.Add((int)itemList.checkBoxList[i].DataContext);
                     }
                 }
             }

@@ -2931,8 +2931,8 @@ namespace LiveUpdate
         }
 
         /// <summary>
-        /// selectItemIndexList holds positions in checkBoxList. This method pushes them back onto
-        /// the checkboxes.
+        /// selectItemIndexList holds updateItems indexes, which each checkbox keeps as its
+        /// DataContext. This method pushes them back onto the checkboxes.
         /// </summary>
         private void CheckSelectItems()
         {
@@ -2941,7 +2941,7 @@ namespace LiveUpdate
             {
                 for (int i = 0; i < itemList.checkBoxList.Count; i++)
                 {
-                    if (this.selectItemIndexList.Contains(i))
+                    if (this.selectItemIndexList.Contains((int)itemList.checkBoxList[i].DataContext))
                     {
                         itemList.checkBoxList[i].IsChecked = true;
                     }
@@ -2954,8 +2954,8 @@ namespace LiveUpdate
         }
 
         /// <summary>
-        /// Captures the checked positions as the saved selection. An empty list leaves the
-        /// selection empty.
+        /// Captures the checked rows' updateItems indexes as the saved selection. An empty list
+        /// leaves the selection empty.
         /// </summary>
         private void SaveSelectedItems()
         {
@@ -2966,7 +2966,7 @@ namespace LiveUpdate
                 {
                     if (itemList.checkBoxList[i].IsChecked == true)
                     {
-                        this.selectItemIndexList.Add(i);
+                        this.selectItemIndexList.Add((int)itemList.checkBoxList[i].DataContext);
                     }
 
                 }
