@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -1497,7 +1498,7 @@ namespace LiveUpdate
             SwItem tempItem = ((updateItems[itemIndex]));
             foreach (int dependItem in tempItem.dependence)
             {
-                foreach (SwItem eachItem in updateItems)
+                foreach (SwItem eachItem in updateItems.Take(itemCount))
                 {
                     if (eachItem.index == dependItem)
                     {
@@ -1507,7 +1508,7 @@ namespace LiveUpdate
             }
             if (tempItem.type == (uint)ItemType.AL_ITEM_TYPE_TOUCHPAD)
             {
-                foreach (SwItem eachItem in updateItems)
+                foreach (SwItem eachItem in updateItems.Take(itemCount))
                 {
                     if (eachItem.name.Contains("WinFlash"))
                     {

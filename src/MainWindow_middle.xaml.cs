@@ -1627,9 +1627,9 @@ namespace LiveUpdate
         }
 
         /// <summary>
-        /// Counts the entries of updateItems whose index field appears in the item's dependence
-        /// list. For type 1 items, every item whose name contains the fixed substring is added as
-        /// well.
+        /// Counts the first itemCount entries of updateItems, the ones GetDependenceArray scans,
+        /// whose index field appears in the item's dependence list. For type 1 items, every item
+        /// whose name contains the fixed substring is added as well.
         /// </summary>
         public int GetDependenceCount(int itemIndex)
         {
@@ -1638,7 +1638,7 @@ namespace LiveUpdate
 
             foreach (int itemIdx in currentItem.dependence)
             {
-                foreach (SwItem item in updateItems)
+                foreach (SwItem item in updateItems.Take(itemCount))
                 {
                     if (item.index == itemIdx)
                     {
@@ -1649,7 +1649,7 @@ namespace LiveUpdate
 
             if (currentItem.type == 1)
             {
-                foreach (SwItem item in updateItems)
+                foreach (SwItem item in updateItems.Take(itemCount))
                 {
                     if (item.name.Contains("WinFlash"))
                     {
