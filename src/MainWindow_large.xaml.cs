@@ -1945,6 +1945,7 @@ namespace LiveUpdate
                 {
                     pRegKey.DeleteValue("TotalItemCount");
                 }
+                pRegKey.Close();
             }
             ((App)System.Windows.Application.Current).checkTimeTimer.Interval = 10000;
         }

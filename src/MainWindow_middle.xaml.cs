@@ -2116,6 +2116,7 @@ namespace LiveUpdate
                 {
                     subKey.DeleteValue("TotalItemCount");
                 }
+                subKey.Close();
             }
 
             ((App)Application.Current).checkTimeTimer.Interval = 10000;
