@@ -106,9 +106,9 @@ namespace LiveUpdate
 
         private void DisplayVersion()
         {
-            // The call below fills this 32-character buffer of null characters, and Trim() then
-            // removes the leftover nulls before the text is parsed as a Version.
-            string libFuncVersion = new string('\0', 32);
+            // The call below fills this 32-character buffer, whose text is then trimmed and
+            // parsed as a Version.
+            System.Text.StringBuilder libFuncVersion = new System.Text.StringBuilder(32);
 
             // The Update button and the Done button are enabled in opposite states: exactly one is
             // usable, depending on whether a newer version exists.
@@ -131,7 +131,7 @@ namespace LiveUpdate
                 Enumeration.GetItemVersion("LiveUpdate", libFuncVersion);
                 // If the text cannot be parsed as a Version, an exception is thrown and caught
                 // below. The version text is then left unchanged.
-                Version version = new Version(libFuncVersion.Trim());
+                Version version = new Version(libFuncVersion.ToString().Trim());
                 this.VersionText.Text = Application.Current.Resources["LiveUpdateVersionKey"].ToString() + " " + version;
             }
             catch (Exception ex)

@@ -2,6 +2,7 @@
 
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 
 #endregion
 
@@ -23,9 +24,9 @@ namespace LiveUpdate.Resource.ImportDll
         /// Description: Gets from the collected data into the base File Version
         /// </summary>
         /// <param name="strName"></param>
-        /// <param name="ver"></param>
+        /// <param name="ver">Filled by the native code, so a buffer of its capacity is passed.</param>
         /// <returns></returns>
         [DllImport("Enumeration.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
-        public static extern bool GetItemVersion(string strName, [MarshalAs(UnmanagedType.LPTStr)] string ver);
+        public static extern bool GetItemVersion(string strName, [MarshalAs(UnmanagedType.LPTStr)] StringBuilder ver);
     }
 }

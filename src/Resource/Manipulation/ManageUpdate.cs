@@ -173,13 +173,13 @@ namespace LiveUpdate.Resource.Manipulation
                 {
                     pcitem = (CItem)System.Runtime.InteropServices.Marshal.PtrToStructure(Parser.GetItem(i), typeof(CItem));
 
-                    string buffer = new string('\0', 100);
+                    System.Text.StringBuilder buffer = new System.Text.StringBuilder(100);
                     string xmlversion = pcitem.m_Version;
 
                     Enumeration.Run();
                     Enumeration.GetItemVersion(pcitem.m_Name, buffer);
 
-                    if (CheckVersion(xmlversion, buffer) == true)
+                    if (CheckVersion(xmlversion, buffer.ToString()) == true)
                     {
 
                         UpdateList.Add(new UpdateItemInfo(pcitem.m_Catalog,
