@@ -64,7 +64,7 @@ namespace LiveUpdate.Resource.Manipulation
 
                 ClientSocket.SetLocalPath(LocalPath);
                 ClientSocket.SetProdcutName(ProductName);
-                ClientSocket.Set90Code(ProductName);
+                ClientSocket.Set90Code(_90Code);
 
                 if ((ClientSocket.GetRemoteFile(RemoteFileName)) != 0)
                 {
