@@ -95,9 +95,11 @@ namespace LiveUpdate
             double progress = 0;
             double allprogress = 0;
             string strprogress = string.Empty;
+            // Read once, because the install thread raises CurrentUpdateItem while this runs.
+            int currentUpdateItem = CurrentUpdateItem;
             try
             {
-                if (localCurrentUpdateItem != CurrentUpdateItem)
+                if (localCurrentUpdateItem != currentUpdateItem)
                 {
                     bool bWriteReg = pRegistry.WriteRegistry(Registry.LocalMachine,
                                                         "SOFTWARE\\OBSAZA\\OmniStore\\CommandlineTool", "Progress", "0", RegistryValueKind.String);
@@ -136,13 +138,13 @@ namespace LiveUpdate
                     return -1;
                 }
 
-                allprogress = progress * 100 / (2 * UpdateCount) + CurrentUpdateItem * 100 / UpdateCount;
+                allprogress = progress * 100 / (2 * UpdateCount) + currentUpdateItem * 100 / UpdateCount;
 
-                if (CurrentUpdateItem >= UpdateCount)
+                if (currentUpdateItem >= UpdateCount)
                 {
                     allprogress = 100;
                 }
-                localCurrentUpdateItem = CurrentUpdateItem;
+                localCurrentUpdateItem = currentUpdateItem;
             }
             catch (Exception ex)
             {
@@ -317,6 +319,7 @@ namespace LiveUpdate
                                 }
                                 else
                                 {
+                                    isFatal = true;
                                     Logger.WriteLog("Install BIOS or Software: install" + FullFileName + "failed");
                                 }
                             }
@@ -330,6 +333,7 @@ namespace LiveUpdate
                     }
                     catch (Exception eeeeee)
                     {
+                        isFatal = true;
                         Logger.WriteLog(eeeeee.Message);
                     }
                 }
