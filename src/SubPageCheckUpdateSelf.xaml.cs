@@ -183,6 +183,10 @@ namespace LiveUpdate
                         Global.Logger.WriteLog(ex.Message);
                     }
 
+                    if (dispatcherTimer.IsEnabled)
+                    {
+                        dispatcherTimer.Stop();
+                    }
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new VoidVoidDelegate(NavigateToSubPageCheckNetwork));
                 }
                 else
@@ -218,6 +222,7 @@ namespace LiveUpdate
                             }
                             Global.Logger.WriteLog("install LiveUpdate failed");
                             pCommOperation.DeleteFolder(strTempDirectory);
+                            this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new VoidVoidDelegate(NavigateToSubPageCheckNetwork));
                         }
                     }
                     else
@@ -282,6 +287,7 @@ namespace LiveUpdate
             }
             catch (Exception ex)
             {
+                Global.Logger.WriteLog(ex.Message);
                 return 3;
             }
         }
