@@ -102,6 +102,7 @@ namespace LiveUpdate
             catch (Exception ex)
             {
                 Logger.WriteLog(ex.Message);
+                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new VoidVoidDelegate(NavigateToSubPageCheckNetwork));
             }
         }
 
