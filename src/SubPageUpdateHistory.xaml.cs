@@ -215,9 +215,10 @@ namespace LiveUpdate
             {
                 if (UpdateHistoryList[i].m_Name == BiosItem.FileName && UpdateHistoryList[i].m_Version == BiosItem.Version)
                 {
-                    // After RemoveAt(i), the entry that moves into slot i is not examined, because
-                    // i still goes up. Any later entries that match are still checked.
+                    // After RemoveAt(i) the next entry moves into slot i, so i steps back to
+                    // examine it too.
                     UpdateHistoryList.RemoveAt(i);
+                    i--;
                     IsChanged = true;
                 }
             }
