@@ -250,6 +250,7 @@ namespace LiveUpdate.Resource.Manipulation
                     {
                         return false;
                     }
+                    subkey.Close();
                 }
 
                 bFlag = IsRegeditSubKeyExit(Microsoft.Win32.Registry.LocalMachine, "SOFTWARE\\BRIVERIA", "LiveUpdate");
@@ -260,9 +261,10 @@ namespace LiveUpdate.Resource.Manipulation
                     {
                         return false;
                     }
+                    subkey.Close();
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { return false; }
             return true;
         }
 
